@@ -1,0 +1,58 @@
+using System;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+
+namespace SMI2
+{
+    /// <summary>
+    /// Вместо null возвращает DependencyProperty.UnsetValue.
+    /// </summary>
+    public sealed class NullImageConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // UnsetValue makes the binding use its fallback value instead of assigning null.
+            return value ?? DependencyProperty.UnsetValue;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    /// <summary>
+    /// Значение, отличное от значения по умолчанию, выделяется шрифтом NotDefault
+    /// </summary>
+    public class IsDefaultValueConverter : IMultiValueConverter
+    {
+        public FontWeight NotDefault { get; set; }
+        public FontWeight Default { get; set; }
+
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // values[1] must be the Label itself, because its font weight is set here as a side
+            // effect.
+            var label = (Label)values[1];
+            var vm = label.DataContext as ParameterViewModel;
+            string s = null;
+            if (vm != null)
+            {
+                s = values[0]?.ToString();
+                // A missing or empty default counts as the default, so such values are never
+                // emphasized.
+                label.FontWeight = (String.IsNullOrEmpty(vm.DefaultValue) || String.Equals(s, vm.DefaultValue, StringComparison.CurrentCulture)) ? this.Default : this.NotDefault;
+            }
+            // Without a ParameterViewModel context the font is left as it is, and the result is
+            // null.
+            return vm != null ? Parameter.ValueToDisplay(s, vm.TypeParameter) : s;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+            
+        }
+    }
+}

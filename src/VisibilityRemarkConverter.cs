@@ -1,0 +1,34 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+
+namespace SMI2
+{
+    /// <summary>
+    /// Конвертер для отображения Remark параметров
+    /// </summary>
+    public class VisibilityRemarkConverter : IValueConverter
+    {
+        #region Methods
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            ParameterViewModel paramerVM = value as ParameterViewModel;
+            // The value is the whole ParameterViewModel. The remark is shown only when it is
+            // non-empty, and a null or other value hides it.
+            if (paramerVM == null || String.IsNullOrEmpty(paramerVM.Remark))
+            {
+                return Visibility.Collapsed;
+            }
+            return Visibility.Visible;
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotImplementedException();
+        }
+
+        #endregion
+    }
+}
