@@ -100,7 +100,7 @@ namespace Enums
         [Description("ModBus ASCII")]
         ModbusAscii = 0x00,
         [MyDescription("String80")]
-        Owen = 0x02,
+        Jalmenex = 0x02,
     }
 
     /// <summary>
