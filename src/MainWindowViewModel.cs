@@ -350,6 +350,9 @@ namespace SMI2
             // The device shares the same parameter collection as the window, so values read from
             // it appear in the view directly.
             Device = new Device(ParameterList);
+            // A confirmed write of Aply brings the program's port settings in line with the
+            // module's new network settings.
+            ParameterList["Aply"].Writed += OnAplyWrited;
 
             hiddenParameters = new List<ParameterViewModel>(new ParameterViewModel[] 
             {

@@ -1,0 +1,65 @@
+using System;
+using Xunit;
+
+namespace SMI2.Tests
+{
+    public class ValueTests
+    {
+        [Theory]
+        [InlineData("0", false)]
+        [InlineData("1", true)]
+        [InlineData("255", true)]
+        [InlineData("256", false)]
+        public void ValidateKeepsAValueInsideItsRange(string value, bool valid)
+        {
+            Action validate = () => typeof(ushort).Validate(value, (ushort)1, (ushort)255);
+            if (valid)
+                validate();
+            else
+                Assert.Throws<OverflowException>(validate);
+        }
+
+        [Fact]
+        public void ValidateRefusesAChar8WithABadCharacter()
+        {
+            Assert.Throws<ArgumentException>(() => typeof(TypeChar8).Validate("AB*", null, null));
+            typeof(TypeChar8).Validate("AB.C-1_2", null, null);
+        }
+
+        [Theory]
+        [InlineData(typeof(TypeChar4), "[01 80 7F FF]")]
+        [InlineData(typeof(TypeChar8), "ABC 1.2")]
+        public void ValuesRoundTripThroughTheirData(Type type, string value)
+        {
+            byte[] data;
+            var p = new Parameter("vStr", type) { Value = value };
+            Assert.True(p.ConvertToData(out data));
+            Assert.Equal(value, p.ConvertFromData(data));
+        }
+
+        [Fact]
+        public void RealTimeRoundTripsThroughItsData()
+        {
+            var value = new DateTime(2026, 12, 13, 15, 30, 45).ToString();
+            byte[] data;
+            var p = new Parameter("time", typeof(TypeRealTime)) { Value = value };
+            Assert.True(p.ConvertToData(out data));
+            Assert.Equal(7, data.Length);
+            Assert.Equal(value, p.ConvertFromData(data));
+        }
+
+        [Fact]
+        public void ASegmentClickTogglesItsBitInTheValue()
+        {
+            var vm = new IndicatorViewModel { ValueString = "[01 00 00 00]" };
+            int changed = 0;
+            vm.ValueChanged += (s, e) => changed++;
+
+            vm.CommandClickSegment.Execute(9);
+            Assert.Equal("[01 02 00 00]", vm.ValueString);
+            vm.CommandClickSegment.Execute(0);
+            Assert.Equal("[00 02 00 00]", vm.ValueString);
+            Assert.Equal(2, changed);
+        }
+    }
+}
