@@ -44,6 +44,7 @@ namespace SMI2
 
                 this.FireValueChanged();
                 this.OnPropertyChanged(() => this.Value);
+                this.OnPropertyChanged(() => this.ValueString);
             }
         }
 
@@ -86,6 +87,7 @@ namespace SMI2
                 this.value ^= ((UInt32)1 << segment);
                 this.FireValueChanged();
                 this.OnPropertyChanged(() => this.Value);
+                this.OnPropertyChanged(() => this.ValueString);
             }
             catch (InvalidCastException){}
             catch (FormatException){}

@@ -11,7 +11,7 @@ namespace SMI2
         internal static BaseViewModel GetParametersInfoViewModel()
         {
             // Each call returns a new instance; callers do not share one view model.
-            return new ParametersInfoViewModel();
+            return new BrirerenParametersInfoViewModel();
         }
     }
 }

@@ -54,12 +54,15 @@ namespace SMI2.Tests
             var vm = new IndicatorViewModel { ValueString = "[01 00 00 00]" };
             int changed = 0;
             vm.ValueChanged += (s, e) => changed++;
+            var notified = new System.Collections.Generic.List<string>();
+            vm.PropertyChanged += (s, e) => notified.Add(e.PropertyName);
 
             vm.CommandClickSegment.Execute(9);
             Assert.Equal("[01 02 00 00]", vm.ValueString);
             vm.CommandClickSegment.Execute(0);
             Assert.Equal("[00 02 00 00]", vm.ValueString);
             Assert.Equal(2, changed);
+            Assert.Contains("ValueString", notified);
         }
     }
 }
