@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Xunit;
 
 namespace SMI2.Tests
@@ -23,6 +24,7 @@ namespace SMI2.Tests
         public void ValidateRefusesAChar8WithABadCharacter()
         {
             Assert.Throws<ArgumentException>(() => typeof(TypeChar8).Validate("AB*", null, null));
+            Assert.Throws<ArgumentException>(() => typeof(TypeChar8).Validate("[01 02", null, null));
             typeof(TypeChar8).Validate("AB.C-1_2", null, null);
         }
 
@@ -46,6 +48,26 @@ namespace SMI2.Tests
             Assert.True(p.ConvertToData(out data));
             Assert.Equal(7, data.Length);
             Assert.Equal(value, p.ConvertFromData(data));
+        }
+
+        [Fact]
+        public void NamesHashAsTheModuleReadsThem()
+        {
+            Assert.Equal(0x8F57, Parameter.Hash(0x80, 1, 0));
+            Assert.Equal(new Parameter("AB", typeof(byte)).HashCode, new Parameter("ab ", typeof(byte)).HashCode);
+            Assert.NotEqual(new Parameter("devR", typeof(byte)).HashCode, new Parameter("dev.R", typeof(byte)).HashCode);
+        }
+
+        [Fact]
+        public void EnumValuesShowTheirTextAndListOnlyBrowsableMembers()
+        {
+            Assert.Equal(Properties.Resources.String79, Parameter.ValueToDisplay("1", typeof(Enums.ParityPort)));
+            Assert.Equal("9600", Parameter.ValueToDisplay("2", typeof(Enums.BaudRate)));
+            Assert.Equal("5", Parameter.ValueToDisplay("5", typeof(Enums.LogicWorker)));
+            Assert.Equal("12", Parameter.ValueToDisplay("12", typeof(ushort)));
+
+            Assert.Equal(new[] { "1", "2" }, Parameter.GetListValues(new Parameter("Sbit", typeof(Enums.StopBits))).Select(item => item.DisplayValue));
+            Assert.Equal(9, Parameter.GetListValues(new Parameter("bps", typeof(Enums.BaudRate))).Count());
         }
 
         [Fact]
