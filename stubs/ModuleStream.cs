@@ -10,7 +10,7 @@ using System.Text;
 
 namespace SMI2
 {
-    internal sealed class ModuleStream : Stream
+    internal class ModuleStream : Stream
     {
         private readonly StringBuilder request = new StringBuilder();
         private readonly Queue<byte> answer = new Queue<byte>();

@@ -17,11 +17,11 @@ namespace SMI2.Tests
             device.OpenPort();
         }
 
-        private void Hold(string name, Type type, string value)
+        private void Hold(string name, Type type, string value, ModuleStream holder = null)
         {
             byte[] data;
             new Parameter(name, type) { Value = value }.ConvertToData(out data);
-            module.Values[new Parameter(name, type).HashCode] = data;
+            (holder ?? module).Values[new Parameter(name, type).HashCode] = data;
         }
 
         [Theory]
@@ -95,39 +95,29 @@ namespace SMI2.Tests
         [InlineData(5)]
         public void ADamagedAnswerIsRefused(int position)
         {
-            Hold("ver", typeof(string), "1.0");
+            var garbled = new Garbled(position);
+            Hold("ver", typeof(string), "1.0", garbled);
             var p = new Parameter("ver", typeof(string));
 
-            Assert.False(new Device(new Garbled(module, position)) { AddressDevice = 1 }.ReadParameter(p));
+            Assert.False(new Device(garbled) { AddressDevice = 1 }.ReadParameter(p));
             Assert.Equal(Resources.String17, p.Error);
         }
 
-        /// <summary>Passes the module's answers on with one character changed.</summary>
-        private sealed class Garbled : Stream
+        /// <summary>The module with one character of its answers changed.</summary>
+        private sealed class Garbled : ModuleStream
         {
-            private readonly Stream inner;
             private int position;
 
-            public Garbled(Stream inner, int position) { this.inner = inner; this.position = position; }
+            public Garbled(int position) { this.position = position; }
 
             public override int Read(byte[] buffer, int offset, int count)
             {
-                int n = inner.Read(buffer, offset, count);
+                int n = base.Read(buffer, offset, count);
                 if (position >= 0 && position < n)
                     buffer[offset + position] ^= 1;
                 position -= n;
                 return n;
             }
-
-            public override void Write(byte[] buffer, int offset, int count) => inner.Write(buffer, offset, count);
-            public override bool CanRead => true;
-            public override bool CanSeek => false;
-            public override bool CanWrite => true;
-            public override long Length => throw new NotSupportedException();
-            public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-            public override void Flush() { }
-            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-            public override void SetLength(long value) => throw new NotSupportedException();
         }
 
         [Fact]
