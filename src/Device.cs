@@ -242,6 +242,7 @@ namespace SMI2
                 return false;
             }
 
+            // Ответ несет тот же адрес со сброшенным признаком запроса.
             var reply = Decode(received);
             if (reply == null || reply[0] != frame[0] || (reply[1] & 0xF0) != (frame[1] & 0xE0))
             {
