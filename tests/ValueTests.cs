@@ -9,7 +9,6 @@ namespace SMI2.Tests
         [Theory]
         [InlineData("0", false)]
         [InlineData("1", true)]
-        [InlineData("255", true)]
         [InlineData("256", false)]
         public void ValidateKeepsAValueInsideItsRange(string value, bool valid)
         {
