@@ -339,7 +339,7 @@ namespace SMI2
             // Save and Save As are available only while there are unsaved changes.
             CommandSave = new BaseCommand(param => OnSaveDocument(), param => CanSaveDocument());
             CommandSaveAs = new BaseCommand(param => OnSaveAsDocument(), param => CanSaveDocument());
-            CommandExit = new BaseCommand(param => Application.Current.Shutdown(), null);
+            CommandExit = new BaseCommand(param => Application.Current.MainWindow.Close(), null);
             CommandAbout = new BaseCommand(param => { var about = new About((Window)param); about.ShowDialog(); }, null);
             CommandReading = new BaseCommand(param => OnReadingParameters(param), null);
             CommandWriting = new BaseCommand(param => OnWritingParameters(param), null);
