@@ -25,6 +25,8 @@ namespace SMI2
         public event EventHandler IsReadOnlyChanged;
         [field: NonSerialized()]
         public event EventHandler IsNotEditableChanged;
+        [field: NonSerialized()]
+        public event EventHandler RecalculateRangeRequested;
 
 		private string name = default(String); 
         public string Name
@@ -93,8 +95,21 @@ namespace SMI2
 
         public string MethodChangedValue { get; set; }
 
+        private bool isRecalculateRange;
+        /// <summary>
+        /// Установка флага в true сообщает представлениям, что границы диапазона нужно пересчитать.
+        /// </summary>
         [XmlIgnore]
-        public bool IsRecalculateRange { get; set; }
+        public bool IsRecalculateRange
+        {
+            get { return isRecalculateRange; }
+            set
+            {
+                isRecalculateRange = value;
+                if (value)
+                    OnRecalculateRangeRequested();
+            }
+        }
 
 		/// <summary>
 		/// Enum parameters are stored as one byte on the device, so both converter lookups swap in
@@ -322,6 +337,13 @@ namespace SMI2
         private void OnIsNotEditableChanged()
         {
             EventHandler eh = IsNotEditableChanged;
+            if (eh != null)
+                eh(this, EventArgs.Empty);
+        }
+
+        private void OnRecalculateRangeRequested()
+        {
+            EventHandler eh = RecalculateRangeRequested;
             if (eh != null)
                 eh(this, EventArgs.Empty);
         }

@@ -169,6 +169,7 @@ namespace SMI2
             this.parameter.ErrorChanged += this.parameter_ErrorChanged;
             this.parameter.IsReadOnlyChanged += this.parameter_IsReadOnlyChanged;
             this.parameter.IsNotEditableChanged += ParameterOnIsNotEditableChanged;
+            this.parameter.RecalculateRangeRequested += this.parameter_RecalculateRangeRequested;
 
             this.defaultValue = parameter.DefaultValue;
 
@@ -236,7 +237,7 @@ namespace SMI2
             {
                 uAddress.ErrorUser = Resources.String8;
             }
-            // The address row's view model reconverts its bounds on its next MinValue read.
+            // The address row's view model announces MinValue and MaxValue and reconverts its bounds.
             uAddress.IsRecalculateRange = true;
         }
 
@@ -264,6 +265,13 @@ namespace SMI2
 
         
 
+
+        private void parameter_RecalculateRangeRequested(object sender, EventArgs e)
+        {
+            // MinValue первым: его чтение пересчитывает обе границы.
+            OnPropertyChanged(() => this.MinValue);
+            OnPropertyChanged(() => this.MaxValue);
+        }
 
         private void parameter_IsReadOnlyChanged(object sender, EventArgs e)
         {
@@ -335,6 +343,7 @@ namespace SMI2
             {
                 this.parameter.ValueChanged -= this.parameter_ValueChanged;
                 this.parameter.ErrorChanged -= this.parameter_ErrorChanged;
+                this.parameter.RecalculateRangeRequested -= this.parameter_RecalculateRangeRequested;
                 if (this.items != null)
                     this.items.Clear();
             }

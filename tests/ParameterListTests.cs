@@ -47,6 +47,23 @@ namespace SMI2.Tests
         }
 
         [Fact]
+        public void ARangeFlaggedForRecalculationIsAnnouncedWithItsNewBounds()
+        {
+            var p = new Parameter("Addr", typeof(ushort)) { MinValue = "0", MaxValue = "2047" };
+            var vm = new ParameterViewModel(p);
+            var notified = new List<string>();
+            vm.PropertyChanged += (s, e) => notified.Add(e.PropertyName);
+
+            p.MinValue = "1";
+            p.MaxValue = "255";
+            p.IsRecalculateRange = true;
+
+            Assert.Equal(new[] { "MinValue", "MaxValue" }, notified);
+            Assert.Equal((ushort)1, vm.MinValue);
+            Assert.Equal((ushort)255, vm.MaxValue);
+        }
+
+        [Fact]
         public void HandlersPairsAndHashesAgree()
         {
             var list = Load();
