@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Media;
 
 namespace SMI2
 {
@@ -53,6 +54,28 @@ namespace SMI2
         {
             throw new NotSupportedException();
             
+        }
+    }
+
+    /// <summary>
+    /// Сегмент индикатора светится кистью On, если его бит (Tag сегмента) установлен в значении, иначе кистью Off
+    /// </summary>
+    public class SegmentBrushConverter : IMultiValueConverter
+    {
+        public Brush On { get; set; }
+        public Brush Off { get; set; }
+
+        public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            // Пока DataContext не задан, values[0] равно DependencyProperty.UnsetValue: сегмент погашен.
+            int segment;
+            var isLit = values[0] is UInt32 value && Int32.TryParse(values[1] as string, out segment) && (value & ((UInt32)1 << segment)) != 0;
+            return isLit ? this.On : this.Off;
+        }
+
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
         }
     }
 }
