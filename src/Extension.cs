@@ -29,9 +29,9 @@ namespace SMI2
                 return;
             }
 
-            // For float and double, dots become commas before parsing with the current culture, so
-            // "1.5" is read as "1,5".
-            object convert = Convert.ChangeType(type == typeof(float) || type == typeof(double) ? value.ToString().Replace('.', ',') : value, type, CultureInfo.CurrentCulture);
+            // For float and double, dots become the current culture's decimal separator before
+            // parsing with that culture, so "1.5" is read as one and a half in any culture.
+            object convert = Convert.ChangeType(type == typeof(float) || type == typeof(double) ? value.ToString().Replace(".", CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) : value, type, CultureInfo.CurrentCulture);
 
             var c = convert as IComparable;
             // When the converted value is comparable, args must hold at least two items; a null

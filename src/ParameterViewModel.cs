@@ -146,9 +146,9 @@ namespace SMI2
                 if (String.Equals(this.parameter.Value, value, StringComparison.Ordinal))
                     return;
 
-                // For float and double, "12.5" is stored as "12,5". Other types are stored
-                // unchanged.
-                this.parameter.Value = (this.TypeParameter == typeof (float) || this.TypeParameter == typeof (double)) ? value.Replace('.', ',') : value;
+                // For float and double, the dot in "12.5" becomes the current culture's decimal
+                // separator, as ConvertToSingle parses it. Other types are stored unchanged.
+                this.parameter.Value = (this.TypeParameter == typeof (float) || this.TypeParameter == typeof (double)) ? value.Replace(".", System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator) : value;
                 // Any accepted edit clears the user error, so ErrorValue falls back to
                 // parameter.Error.
                 this.parameter.ErrorUser = null;
