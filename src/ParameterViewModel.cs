@@ -343,6 +343,8 @@ namespace SMI2
             {
                 this.parameter.ValueChanged -= this.parameter_ValueChanged;
                 this.parameter.ErrorChanged -= this.parameter_ErrorChanged;
+                this.parameter.IsReadOnlyChanged -= this.parameter_IsReadOnlyChanged;
+                this.parameter.IsNotEditableChanged -= ParameterOnIsNotEditableChanged;
                 this.parameter.RecalculateRangeRequested -= this.parameter_RecalculateRangeRequested;
                 if (this.items != null)
                     this.items.Clear();
