@@ -41,7 +41,8 @@ namespace SMI2
             int start = value.IndexOf('[');
             if(start >= 0)
             {
-                // Hex tokens between the first '[' and the last ']' are taken, in any number. A
+                // Hex tokens between the first '[' and the last ']' are taken, in any number, after
+                // the leading '!' that ConvertFromData reads; spaces pad the result to 8 bytes. A
                 // ']' placed before the '[' makes Substring throw. A token that is not hex throws
                 // FormatException.
                 int stop = value.LastIndexOf(']');
@@ -49,8 +50,8 @@ namespace SMI2
                     throw new ArgumentException(Resources.String95);
 
                 var bytes = value.Substring(start, stop - start).Split(new char[] { ' ', '[', ']' }, StringSplitOptions.RemoveEmptyEntries);
-                int i = 0;
-                data = new byte[bytes.Length];
+                int i = 1;
+                data = Encoding.GetEncoding(1251).GetBytes("!".PadRight(Math.Max(8, bytes.Length + 1)));
                 foreach (var str in bytes)
                     data[i++] = Convert.ToByte(str, 16);
             }
