@@ -25,12 +25,12 @@ namespace SMI2
             {
                 i = data[0] & 0x0F; 
                 while (N > 0){
-                    // The last field takes every remaining byte; earlier fields take one byte
-                    // each.
+                    // The last field takes every remaining byte, low byte first; earlier fields
+                    // take one byte each.
                     if (N == 1){
                         a = 0; b = 0;
                         while (count < data.Length){
-                            a += (data[count++] + b * (1 << 8));
+                            a += data[count++] << (8 * b);
                             b++;
                         }
                         dt[i] = a;
@@ -60,7 +60,8 @@ namespace SMI2
             try
             {
                 DateTime dt;
-                DateTime.TryParse(value, out dt);
+                if (!DateTime.TryParse(value, out dt))
+                    return false;
 
                 // Header 0x61 means six fields starting at index 1 (seconds), so milliseconds are
                 // not written. data must hold at least 7 bytes.
