@@ -20,6 +20,21 @@ namespace SMI2.Tests
         }
 
         [Fact]
+        public void ValidateReadsAFractionWithADotInAnyCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                foreach (var name in new[] { "en-US", "ru-RU" })
+                {
+                    System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo(name);
+                    typeof(float).Validate("1.5", 1f, 2f);
+                }
+            }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void ValidateRefusesAChar8WithABadCharacter()
         {
             Assert.Throws<ArgumentException>(() => typeof(TypeChar8).Validate("AB*", null, null));
@@ -30,6 +45,7 @@ namespace SMI2.Tests
         [Theory]
         [InlineData(typeof(TypeChar4), "[01 80 7F FF]")]
         [InlineData(typeof(TypeChar8), "ABC 1.2")]
+        [InlineData(typeof(TypeChar8), "[01 80 7F FF]")]
         public void ValuesRoundTripThroughTheirData(Type type, string value)
         {
             byte[] data;
@@ -47,6 +63,11 @@ namespace SMI2.Tests
             Assert.True(p.ConvertToData(out data));
             Assert.Equal(7, data.Length);
             Assert.Equal(value, p.ConvertFromData(data));
+
+            // A two-byte last field (the year, low byte first) and a value that is not a date.
+            Assert.Equal(value, new TypeRealTime().ConvertFromData(new byte[] { 0x70, 0, 45, 30, 15, 13, 12, 26, 0 }));
+            p.Value = "not a date";
+            Assert.False(p.ConvertToData(out data));
         }
 
         [Fact]
