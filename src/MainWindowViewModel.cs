@@ -570,7 +570,8 @@ namespace SMI2
             MethodInvoker mreads = new MethodInvoker(() => Transaction(reads, listParameter));
             // progressInc must be set before BeginInvoke, because Transaction reads it from the
             // worker thread when an exception occurs.
-            this.progressInc = new StateAsyncOperation(
+            StateAsyncOperation checkHandler = null;
+            this.progressInc = checkHandler = new StateAsyncOperation(
                 delegate(bool isIncrement, string img, string title, string description)
                 {
                     MessageBoxEx.Show(title, Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -582,7 +583,9 @@ namespace SMI2
             {
                 mreads.EndInvoke(ar);
                 ar.AsyncWaitHandle.Close();
-                this.progressInc = null;
+                // Cleared only while it is still the check's own handler: a read or write started
+                // meanwhile keeps the one it set.
+                Interlocked.CompareExchange(ref this.progressInc, null, checkHandler);
 
                 if (isError)
                     return;
