@@ -378,8 +378,10 @@ namespace SMI2
                 item.ErrorUser = null;
             }
 
+            FileDocument = null;
             IsModified = false;
             IsNewDocument = true;
+            UpdateTitleWindow();
         }
         /// <summary>
         /// Вызывается при открытии документа.
