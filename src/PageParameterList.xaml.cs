@@ -58,7 +58,7 @@ namespace SMI2
             if (this.ViewModel.SelectedParameter != null)
                 this.ViewModel.SelectedParameter.UpdateValue();
 
-            MessageBoxEx.Show(e.Error.ErrorContent.ToString(), Properties.Resources.String15 + " " + this.ViewModel.SelectedParameter.Name, MessageBoxButton.OK, MessageBoxImage.Exclamation);
+            MessageBoxEx.Show(e.Error.ErrorContent.ToString(), Properties.Resources.String15 + " " + this.ViewModel.SelectedParameter?.Name, MessageBoxButton.OK, MessageBoxImage.Exclamation);
         }
 
         private void labelValue_MouseUp(object sender, MouseButtonEventArgs e)
