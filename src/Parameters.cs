@@ -135,6 +135,11 @@ namespace SMI2
                 MessageBoxEx.Show(ex.Message, Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
                 return false;
             }
+            catch (InvalidOperationException ex)
+            {
+                MessageBoxEx.Show(ex.Message, Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Hand);
+                return false;
+            }
 
             return true;
         }
