@@ -199,7 +199,7 @@ namespace SMI2
                     new TableCell(new Paragraph(new Run(p.Name))) { Style = cellStyle, BorderThickness = new Thickness(1, 0, 1, 1) },
                     new TableCell(new Paragraph(new Run(p.Register))) { Style = cellStyle, TextAlignment = TextAlignment.Center, BorderThickness = new Thickness(0, 0, 1, 1) },
                     new TableCell(new Paragraph(new Run(p.FullName))) { Style = cellStyle, TextAlignment = TextAlignment.Left, BorderThickness = new Thickness(0, 0, 1, 1) },
-                    new TableCell(new BlockUIContainer(ImageBlockFactory.Create(p.IsReadOnly ? null : "pack://application:,,/../Resources/Ok.png"))) { Style = cellStyle, TextAlignment = TextAlignment.Center, BorderThickness = new Thickness(0, 0, 1, 1) },
+                    new TableCell(new BlockUIContainer(ImageBlockFactory.Create(p.IsReadOnly ? null : "pack://application:,,,/Resources/Ok.png"))) { Style = cellStyle, TextAlignment = TextAlignment.Center, BorderThickness = new Thickness(0, 0, 1, 1) },
                     new TableCell(new Paragraph(new Run(GetTypeParameter(p)))) { Style = cellStyle, TextAlignment = TextAlignment.Center, BorderThickness = new Thickness(0, 0, 1, 1) },
                     new TableCell(new Paragraph(new Run(p.Description))) { Style = cellStyle, TextAlignment = TextAlignment.Left, BorderThickness = new Thickness(0, 0, 1, 1) },
                 }

@@ -119,7 +119,7 @@ namespace SMI2
                 rw2.Stretch = Stretch.None;
                 BitmapImage logo = new BitmapImage();
                 logo.BeginInit();
-                logo.UriSource = new Uri(@"pack://application:,,/../Resources/Ok.png", UriKind.RelativeOrAbsolute);
+                logo.UriSource = new Uri(@"pack://application:,,,/Resources/Ok.png", UriKind.RelativeOrAbsolute);
                 logo.EndInit();
                 rw2.Source = logo;
             }
