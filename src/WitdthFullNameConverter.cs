@@ -32,7 +32,7 @@ namespace SMI2
                 Typeface t = new Typeface(tb.FontFamily, tb.FontStyle, tb.FontWeight, tb.FontStretch);
                 FormattedText f = new FormattedText(tb.Text, Thread.CurrentThread.CurrentCulture, tb.FlowDirection, t,
                                                     tb.FontSize, tb.Foreground);
-                f.MaxTextWidth = width;
+                f.MaxTextWidth = Math.Max(width, 0);
                 // The full text becomes the tooltip only when, wrapped at that width, it is taller
                 // than the block, meaning it is cut off.
                 tb.ToolTip = f.Height > tb.ActualHeight ? tb.Text : null;
