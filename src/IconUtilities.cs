@@ -20,6 +20,7 @@ namespace SMI2
             // GetHbitmap creates an unmanaged GDI bitmap that the garbage collector never frees,
             // so it must be deleted after WPF copies it.
             var hBitmap = bitmap.GetHbitmap();
+            bitmap.Dispose();
             ImageSource wpfBitmap =
                  Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty,
             BitmapSizeOptions.FromEmptyOptions());
