@@ -345,14 +345,16 @@ namespace SMI2
             if (combo != null)
             {
                 SelectionChangedEventHandler selHandler = null;
+                        RoutedEventHandler focusHandler = null;
                         selHandler = (b, e) =>
                                           {
+                                              combo.SelectionChanged -= selHandler;
+                                              combo.LostFocus -= focusHandler;
                                               combo.Visibility = Visibility.Collapsed;
                                           };
                         combo.SelectionChanged += selHandler;
-                        RoutedEventHandler focusHandler = null;
                         // Lost focus is ignored while the drop-down is open so that the list stays
-                        // usable; picking an item hides the combo in any case.
+                        // usable; picking an item hides the combo and detaches both handlers in any case.
                         focusHandler = (b, e) =>
                                            {
                                                if (!combo.IsDropDownOpen)
