@@ -717,13 +717,14 @@ namespace SMI2
             dlg.ViewModel.ImageState = image;
 
             MethodInvoker mreads = new MethodInvoker(() => Transaction(method, listParameter));
+            StateAsyncOperation ioHandler = null;
             AsyncCallback aync = new AsyncCallback(delegate(IAsyncResult ar)
             {           
                 // The callback runs off the UI thread; after the last progress report, progressInc
-                // is cleared, so any later call finds it null.
+                // is cleared unless another operation has set its own handler meanwhile.
                 mreads.EndInvoke(ar);
                 ar.AsyncWaitHandle.Close();
-                this.progressInc = null;
+                Interlocked.CompareExchange(ref this.progressInc, null, ioHandler);
 
                 MethodInvoker minvoke = new MethodInvoker(() => { dlg.ViewModel.TextState = Properties.Resources.String75; });
                 // A blocking Invoke makes sure the final status text is shown before the pause
@@ -741,7 +742,7 @@ namespace SMI2
             });
             // progressInc is assigned before the background call starts, so the operation always
             // sees a handler for its reports.
-            this.progressInc = new StateAsyncOperation(delegate(bool isIncrement, string img, string title, string description)
+            this.progressInc = ioHandler = new StateAsyncOperation(delegate(bool isIncrement, string img, string title, string description)
             {
                 if (isIncrement)
                    ++dlg.ViewModel.ValueProgress;
