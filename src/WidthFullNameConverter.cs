@@ -12,7 +12,7 @@ namespace SMI2
     /// <summary>
     /// Конвертер для FullName. Отображает ToolTip у стоковых параметров
     /// </summary>
-    public class WitdthFullNameConverter : IMultiValueConverter
+    public class WidthFullNameConverter : IMultiValueConverter
     {
         #region Methods
 
