@@ -21,12 +21,12 @@ namespace SMI2
 
             // The handler unsubscribes itself so the view model is disposed exactly once, and the
             // window does not keep a reference to it after closing.
-            EventHandler closedHadler = null;
-            closedHadler = (sender, e) => {
-                this.Closed -= closedHadler;
+            EventHandler closedHandler = null;
+            closedHandler = (sender, e) => {
+                this.Closed -= closedHandler;
                 ViewModel.Dispose();
             };
-            this.Closed += closedHadler;
+            this.Closed += closedHandler;
         }
 
         private void OnSelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)

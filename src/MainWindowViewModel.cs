@@ -235,7 +235,7 @@ namespace SMI2
             {
                 // Each row pairs an edited port setting with its underscored copy; the copy is
                 // updated to the first value whenever the two differ.
-                Parameter[,] isModifyMode = new Parameter[,]
+                Parameter[,] settingPairs = new Parameter[,]
                 {
                     { ParameterList["bps"], ParameterList["_bps"]},
                     { ParameterList["Len"], ParameterList["_Len"]},
@@ -245,14 +245,14 @@ namespace SMI2
                 };
 
                 bool isChanged = false;
-                for (int i = 0; i < isModifyMode.GetLength(0); i++)
+                for (int i = 0; i < settingPairs.GetLength(0); i++)
                 {
                     // Ordinal comparison: any difference in the text, including case, counts as a
                     // change.
-                    if (string.Equals(isModifyMode[i, 0].Value, isModifyMode[i, 1].Value, StringComparison.Ordinal))
+                    if (string.Equals(settingPairs[i, 0].Value, settingPairs[i, 1].Value, StringComparison.Ordinal))
                         continue;
 
-                    isModifyMode[i, 1].Value = isModifyMode[i, 0].Value;
+                    settingPairs[i, 1].Value = settingPairs[i, 0].Value;
                     isChanged = true;
                 }
 
@@ -538,8 +538,8 @@ namespace SMI2
         {
             // Only the value "True", in any letter case, turns on auto-close; a missing value
             // defaults to the string "False".
-            string usingChanal = Registry.GetValue(System.IO.Path.Combine(Registry.CurrentUser.Name, @"Software\Jalmenex\Configurator SMI2"), "IsAutoClose", bool.FalseString) as string;
-            if (string.Equals(usingChanal, bool.TrueString, StringComparison.OrdinalIgnoreCase))
+            string autoClose = Registry.GetValue(System.IO.Path.Combine(Registry.CurrentUser.Name, @"Software\Jalmenex\Configurator SMI2"), "IsAutoClose", bool.FalseString) as string;
+            if (string.Equals(autoClose, bool.TrueString, StringComparison.OrdinalIgnoreCase))
                 IsAutoClose = true;
         }
         /// <summary>
@@ -569,7 +569,7 @@ namespace SMI2
                     Device.ReadParameter(item);
             });
             var listParameter = new List<Parameter>(ParameterList.GetCommonParameters());
-            MethodInvoker mreads = new MethodInvoker(() => Transaction(reads, listParameter));
+            MethodInvoker transaction = new MethodInvoker(() => Transaction(reads, listParameter));
             // progressInc must be set before BeginInvoke, because Transaction reads it from the
             // worker thread when an exception occurs.
             StateAsyncOperation checkHandler = null;
@@ -581,9 +581,9 @@ namespace SMI2
                 });
             // This runs on a thread-pool thread; EndInvoke collects the result of the call and
             // rethrows anything Transaction did not catch.
-            AsyncCallback aync = new AsyncCallback(delegate(IAsyncResult ar)
+            AsyncCallback callback = new AsyncCallback(delegate(IAsyncResult ar)
             {
-                mreads.EndInvoke(ar);
+                transaction.EndInvoke(ar);
                 ar.AsyncWaitHandle.Close();
                 // Cleared only while it is still the check's own handler: a read or write started
                 // meanwhile keeps the one it set.
@@ -608,7 +608,7 @@ namespace SMI2
                 // Status properties and the message box are touched only on the UI thread.
                 Application.Current.Dispatcher.BeginInvoke(minvoke, new object[0]);
             });
-            mreads.BeginInvoke(aync, null);
+            transaction.BeginInvoke(callback, null);
         }
         /// <summary>
         /// Коллекция параметров конфигурации преобразователя.
@@ -716,13 +716,13 @@ namespace SMI2
             dlg.ViewModel.TextState = text;
             dlg.ViewModel.ImageState = image;
 
-            MethodInvoker mreads = new MethodInvoker(() => Transaction(method, listParameter));
+            MethodInvoker transaction = new MethodInvoker(() => Transaction(method, listParameter));
             StateAsyncOperation ioHandler = null;
-            AsyncCallback aync = new AsyncCallback(delegate(IAsyncResult ar)
+            AsyncCallback callback = new AsyncCallback(delegate(IAsyncResult ar)
             {           
                 // The callback runs off the UI thread; after the last progress report, progressInc
                 // is cleared unless another operation has set its own handler meanwhile.
-                mreads.EndInvoke(ar);
+                transaction.EndInvoke(ar);
                 ar.AsyncWaitHandle.Close();
                 Interlocked.CompareExchange(ref this.progressInc, null, ioHandler);
 
@@ -751,7 +751,7 @@ namespace SMI2
             });
             // ShowDialog comes after BeginInvoke and blocks the UI thread, while the exchange
             // proceeds in the background and reports through the dispatcher.
-            mreads.BeginInvoke(aync, dlg);
+            transaction.BeginInvoke(callback, dlg);
             dlg.ShowDialog();
         }
         /// <summary>

@@ -294,7 +294,7 @@ namespace SMI2
 
             this.OnPropertyChanged(() => this.Value);
 
-            MethodInvoker method2 = () =>
+            MethodInvoker setModified = () =>
             {
                 var mainWindow = (MainWindow)Application.Current.MainWindow;
                 mainWindow.ViewModel.IsModified = true;
@@ -302,7 +302,7 @@ namespace SMI2
             // Off the UI thread the modified flag is set asynchronously, so it may still be false
             // right after this method returns.
             if (!Application.Current.Dispatcher.CheckAccess())
-                Application.Current.Dispatcher.BeginInvoke(method2);
+                Application.Current.Dispatcher.BeginInvoke(setModified);
             else
             {
                 var mainWindow = (MainWindow)Application.Current.MainWindow;

@@ -115,8 +115,8 @@ namespace SMI2
         {
 			// The delegate is copied first, so a handler removed between the null check and the
 			// call cannot cause a NullReferenceException.
-			var td = PropertyChanged;
-			if(td != null) td(this, new PropertyChangedEventArgs(name));
+			var handler = PropertyChanged;
+			if(handler != null) handler(this, new PropertyChangedEventArgs(name));
         }
     }
 }

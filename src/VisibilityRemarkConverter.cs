@@ -14,10 +14,10 @@ namespace SMI2
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            ParameterViewModel paramerVM = value as ParameterViewModel;
+            ParameterViewModel paramVM = value as ParameterViewModel;
             // The value is the whole ParameterViewModel. The remark is shown only when it is
             // non-empty, and a null or other value hides it.
-            if (paramerVM == null || String.IsNullOrEmpty(paramerVM.Remark))
+            if (paramVM == null || String.IsNullOrEmpty(paramVM.Remark))
             {
                 return Visibility.Collapsed;
             }
