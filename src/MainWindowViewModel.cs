@@ -606,7 +606,7 @@ namespace SMI2
                     MessageBoxEx.Show(res.ToString(), Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Information);
                 });
                 // Status properties and the message box are touched only on the UI thread.
-                Application.Current.Dispatcher.BeginInvoke(minvoke, new object[0]);
+                Application.Current.Dispatcher.BeginInvoke(minvoke);
             });
             transaction.BeginInvoke(callback, null);
         }
@@ -729,7 +729,7 @@ namespace SMI2
                 MethodInvoker minvoke = new MethodInvoker(() => { dlg.ViewModel.TextState = Properties.Resources.String75; });
                 // A blocking Invoke makes sure the final status text is shown before the pause
                 // begins.
-                Application.Current.Dispatcher.Invoke(minvoke, new object[0]);
+                Application.Current.Dispatcher.Invoke(minvoke);
 
                 // The pause keeps the result visible for 4 seconds before the window closes
                 // automatically; without auto-close the user closes it.
@@ -737,7 +737,7 @@ namespace SMI2
                 if (IsAutoClose)
                 {
                     MethodInvoker inv = new MethodInvoker(() => dlg.Close());
-                    Application.Current.Dispatcher.BeginInvoke(inv, new object[0]);
+                    Application.Current.Dispatcher.BeginInvoke(inv);
                 }
             });
             // progressInc is assigned before the background call starts, so the operation always

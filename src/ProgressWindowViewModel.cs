@@ -26,7 +26,7 @@ namespace SMI2
         /// <summary>
         /// Starts at the expanded height although the list starts with its default visibility.
         /// </summary>
-        private int heightListStatus = 200;
+        private int heightListStatus = MaxHeightListStatus;
 
         public double ValueProgress
         {
@@ -173,8 +173,7 @@ namespace SMI2
 
         internal void AddRow(string image, string title, string description)
         {
-            StatusOperationItem item = new StatusOperationItem(image, title, description);
-            StatusOperations.Add(item);
+            StatusOperations.Add(new StatusOperationItem(image, title, description));
             // Moves the view's current item to the newest row so a bound list can follow the
             // latest status.
             CollectionViewSource.GetDefaultView(StatusOperations).MoveCurrentToLast();

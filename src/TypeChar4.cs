@@ -39,7 +39,7 @@ namespace SMI2
             // Null or empty input counts as valid and gives four zero bytes.
             if (String.IsNullOrEmpty(value))
             {
-                data = new [] { (byte)0x00, (byte)0x00, (byte)0x00, (byte)0x00 };
+                data = new byte[] { 0x00, 0x00, 0x00, 0x00 };
                 return true;
             }
 

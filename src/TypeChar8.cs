@@ -29,7 +29,7 @@ namespace SMI2
             }
             
             // Otherwise the bytes are text in code page 1251, with space padding trimmed.
-            return (enc.GetString(data).TrimEnd(new char[] { (char)0x20 }));
+            return enc.GetString(data).TrimEnd(new char[] { ' ' });
         }
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace SMI2
                 });
                 
                 // Padding with spaces makes the result exactly 8 bytes.
-                data = Encoding.GetEncoding(1251).GetBytes(value.PadRight(8, (char)0x20));
+                data = Encoding.GetEncoding(1251).GetBytes(value.PadRight(8, ' '));
 
                 #endregion 
             }
