@@ -35,8 +35,7 @@ namespace SMI2
         /// </summary>
         protected void OnPropertyChanged<T>(Expression<Func<T>> action)
         {
-            string propertyName = GetPropertyName(action);
-            OnPropertyChanged(propertyName);
+            OnPropertyChanged(GetPropertyName(action));
         }
         /// <summary>
         /// Получить имя свойства, переданного лямбда выражением, без FieldInfo
@@ -45,9 +44,7 @@ namespace SMI2
         {
             // The lambda body must be a plain member access such as () => Name; any other
             // expression makes this cast throw InvalidCastException.
-            var expression = (MemberExpression)action.Body;
-            string propertyName = expression.Member.Name;
-            return propertyName;
+            return ((MemberExpression)action.Body).Member.Name;
         }
         private void OnPropertyChanged(string propertyName)
         {

@@ -69,8 +69,7 @@ namespace SMI2
         /// </summary>
         private void FireValueChanged()
         {
-            var handler = ValueChanged;
-            handler?.Invoke(this, EventArgs.Empty);
+            ValueChanged?.Invoke(this, EventArgs.Empty);
         }
 
         /// <summary>
