@@ -199,15 +199,15 @@ namespace SMI2
                     var workerParameters = ParameterList.GetWorkerParameters();
                     pageParameterListWorker.ViewModel.ShowParameterList(workerParameters, true);
 
-                    var pageParameterlistVariable = new PageParameterList();
+                    var pageParameterListVariable = new PageParameterList();
                     var variableParameters = ParameterList.GetVariableParameters();
-                    pageParameterlistVariable.ViewModel.ShowParameterList(variableParameters, true);
+                    pageParameterListVariable.ViewModel.ShowParameterList(variableParameters, true);
 
                     treeViewItems = new ObservableCollection<TreeViewItemEx>(new TreeViewItemEx[] 
                     {
                         new TreeViewItemEx(Properties.Resources.String1, pageParameterListNet, Properties.Resources.String2, "../Resources/port32.png", Properties.Resources.String63, netParameters),
                         new TreeViewItemEx(Properties.Resources.String3, pageParameterListWorker, Properties.Resources.String107, "../Resources/edit.png", Properties.Resources.String64, workerParameters),
-                        new TreeViewItemEx(Properties.Resources.String5, pageParameterlistVariable, Properties.Resources.String6, "../Resources/indicator.png", Properties.Resources.String65, variableParameters),
+                        new TreeViewItemEx(Properties.Resources.String5, pageParameterListVariable, Properties.Resources.String6, "../Resources/indicator.png", Properties.Resources.String65, variableParameters),
                     });
 
                     // Every node reuses the window's read and write commands, so reading or
@@ -598,10 +598,10 @@ namespace SMI2
 
                 MethodInvoker minvoke = new MethodInvoker(delegate()
                 {
-                    var resDev = ParameterList["dev"].Value;
-                    StatusDev = string.IsNullOrEmpty(resDev) ? Properties.Resources.NotDefine : resDev;
-                    resDev = ParameterList["ver"].Value;
-                    StatusVer = string.IsNullOrEmpty(resDev) ? Properties.Resources.NotDefine : resDev;
+                    var value = ParameterList["dev"].Value;
+                    StatusDev = string.IsNullOrEmpty(value) ? Properties.Resources.NotDefine : value;
+                    value = ParameterList["ver"].Value;
+                    StatusVer = string.IsNullOrEmpty(value) ? Properties.Resources.NotDefine : value;
                     
                     MessageBoxEx.Show(res.ToString(), Properties.Resources.AppTitle, MessageBoxButton.OK, MessageBoxImage.Information);
                 });

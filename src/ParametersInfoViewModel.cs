@@ -87,10 +87,10 @@ namespace SMI2
 
                     // A key that is a combination of several flags formats as a comma list with no
                     // matching field, so its header shows the raw enum text.
-                    var fname = typeof(TypeToDestination).GetField(dest);
-                    if (fname != null)
+                    var field = typeof(TypeToDestination).GetField(dest);
+                    if (field != null)
                     {
-                        var attribute = Attribute.GetCustomAttribute(fname, typeof(DescriptionAttribute)) as DescriptionAttribute;
+                        var attribute = Attribute.GetCustomAttribute(field, typeof(DescriptionAttribute)) as DescriptionAttribute;
                         if (attribute != null)
                             dest = attribute.Description;
                     }
@@ -112,19 +112,19 @@ namespace SMI2
             rw.Cells.Add(new TableCell(new Paragraph(new Run(p.Name))) { Style = this.cellStyle, BorderThickness = new Thickness(1, 0, 1, 1) });
             rw.Cells.Add(new TableCell(new Paragraph(new Run(p.Register))) { Style = this.cellStyle, BorderThickness = new Thickness(0, 0, 1, 1) });
             rw.Cells.Add(new TableCell(new Paragraph(new Run(p.FullName))) { Style = this.cellStyle, TextAlignment = TextAlignment.Left, BorderThickness = new Thickness(0, 0, 1, 1) });
-            Image rw2 = new Image();
+            Image image = new Image();
             // Read-only parameters still get an empty Image so the column stays aligned.
             if (!p.IsReadOnly)
             {
-                rw2.Stretch = Stretch.None;
+                image.Stretch = Stretch.None;
                 BitmapImage logo = new BitmapImage();
                 logo.BeginInit();
                 logo.UriSource = new Uri(@"pack://application:,,,/Resources/Ok.png", UriKind.RelativeOrAbsolute);
                 logo.EndInit();
-                rw2.Source = logo;
+                image.Source = logo;
             }
 
-            rw.Cells.Add(new TableCell(new BlockUIContainer(rw2)) { Style = this.cellStyle, TextAlignment = TextAlignment.Center, BorderThickness = new Thickness(0, 0, 1, 1) });
+            rw.Cells.Add(new TableCell(new BlockUIContainer(image)) { Style = this.cellStyle, TextAlignment = TextAlignment.Center, BorderThickness = new Thickness(0, 0, 1, 1) });
             rw.Cells.Add(new TableCell(new Paragraph(new Run(GetTypeParameter(p)))) { Style = this.cellStyle, TextAlignment = TextAlignment.Center, BorderThickness = new Thickness(0, 0, 1, 1) });
 
             rw.Cells.Add(new TableCell(new Paragraph(new Run(p.Description))) { Style = this.cellStyle, TextAlignment = TextAlignment.Left, BorderThickness = new Thickness(0, 0, 1, 1) });
